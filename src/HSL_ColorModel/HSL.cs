@@ -4,7 +4,7 @@ namespace HSL_ColorModel
     {
         private float m_h, m_s, m_l;
         /// <summary>
-        /// Hue wraps with the % operator, so 370 becomes 10, but a negative value stays negative.
+        /// Hue wraps into 0..360, so 370 becomes 10 and -120 becomes 240.
         /// </summary>
         public float H
         {
@@ -14,7 +14,7 @@ namespace HSL_ColorModel
             }
             set
             {
-                m_h = value % 360;
+                m_h = (value % 360 + 360) % 360;
             }
         }
 

@@ -53,14 +53,13 @@ namespace HSL_ColorModel
             x *= 255;
             m *= 255;
 
-            // The sector is picked by h'. The casts truncate rather than round, and alpha is
-            // always 255.
-            if (h_prime < 1) return System.Drawing.Color.FromArgb((int)(chroma + m), (int)(x + m), (int)(0 + m));
-            if (h_prime < 2) return System.Drawing.Color.FromArgb((int)(x + m), (int)(chroma + m), (int)(0 + m));
-            if (h_prime < 3) return System.Drawing.Color.FromArgb((int)(0 + m), (int)(chroma + m), (int)(x + m));
-            if (h_prime < 4) return System.Drawing.Color.FromArgb((int)(0 + m), (int)(x + m), (int)(chroma + m));
-            if (h_prime < 5) return System.Drawing.Color.FromArgb((int)(x + m), (int)(0 + m), (int)(chroma + m));
-            if (h_prime < 6) return System.Drawing.Color.FromArgb((int)(chroma + m), (int)(0 + m), (int)(x + m));
+            // The sector is picked by h'. Each channel is rounded, and alpha is always 255.
+            if (h_prime < 1) return System.Drawing.Color.FromArgb((int)Math.Round(chroma + m), (int)Math.Round(x + m), (int)Math.Round(0 + m));
+            if (h_prime < 2) return System.Drawing.Color.FromArgb((int)Math.Round(x + m), (int)Math.Round(chroma + m), (int)Math.Round(0 + m));
+            if (h_prime < 3) return System.Drawing.Color.FromArgb((int)Math.Round(0 + m), (int)Math.Round(chroma + m), (int)Math.Round(x + m));
+            if (h_prime < 4) return System.Drawing.Color.FromArgb((int)Math.Round(0 + m), (int)Math.Round(x + m), (int)Math.Round(chroma + m));
+            if (h_prime < 5) return System.Drawing.Color.FromArgb((int)Math.Round(x + m), (int)Math.Round(0 + m), (int)Math.Round(chroma + m));
+            if (h_prime < 6) return System.Drawing.Color.FromArgb((int)Math.Round(chroma + m), (int)Math.Round(0 + m), (int)Math.Round(x + m));
             // This is reached only for h' of 6 or more, meaning a hue of 360 or more set without
             // the wrapping property.
             return System.Drawing.Color.Black;
