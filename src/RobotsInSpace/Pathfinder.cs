@@ -88,9 +88,9 @@ namespace RobotsInSpace
             {
                 Node top = OpenList.HeapExtract();
                 // A node can be inserted twice when its cost improves, so stale closed copies are
-                // skipped. If only stale copies remain, HeapExtract throws on the empty heap.
-                while (top.OnClosedList)
-                    top = OpenList.HeapExtract();
+                // skipped; the loop condition then ends the search once only stale copies remained.
+                if (top.OnClosedList)
+                    continue;
 
                 top.OnClosedList = true;
                 top.OnOpenList = false;

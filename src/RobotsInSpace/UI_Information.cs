@@ -4,10 +4,8 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using RobotsInSpace.InputManager;
 using LineBatch;
 using RobotsInSpace;
 
@@ -160,7 +158,7 @@ namespace RobotsInSpace
 
                     // Item1.X is the slot within the row and Item1.Y the team row. Item2 supplies
                     // the tint at alpha 200.
-                    spriteBatch.Draw(m_crystalBG, new Vector2(65 + each_crystal.Item1.X * (interval-0.2f), 33 + each_crystal.Item1.Y * 30), null, new Microsoft.Xna.Framework.Color(each_crystal.Item2.R, each_crystal.Item2.G, each_crystal.Item2.B, 200), 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0);
+                    spriteBatch.Draw(m_crystalBG, new Vector2(65 + each_crystal.Item1.X * (interval-0.2f), 33 + each_crystal.Item1.Y * 30), null, new Microsoft.Xna.Framework.Color((int)each_crystal.Item2.R, (int)each_crystal.Item2.G, (int)each_crystal.Item2.B, 200), 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0);
 
                     spriteBatch.Draw(m_crystalDesignation, new Vector2(65 + each_crystal.Item1.X * (interval-0.2f), 33 + each_crystal.Item1.Y * 30), null, Microsoft.Xna.Framework.Color.White, 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0);
                     if (i == max_draw-1 && crystal_team.Count > 30)
