@@ -254,7 +254,7 @@ namespace RobotsInSpace
                 {
                     if (laser.StartPoint.X == laser.EndPoint.X)   //Vertical
                     {
-                        if ((to.Y <= laser.StartPoint.Y && to.Y >= laser.EndPoint.Y) || (to.Y >= laser.StartPoint.Y && to.Y <= laser.EndPoint.Y))
+                        if (to.X == laser.StartPoint.X && ((to.Y <= laser.StartPoint.Y && to.Y >= laser.EndPoint.Y) || (to.Y >= laser.StartPoint.Y && to.Y <= laser.EndPoint.Y)))
                         {
                             toSend = ClientProtocolHelper.FormatMoveCommand(Move.Wait, m_moveCode);
                             TrySending(toSend, m_streams[3]);
@@ -264,7 +264,7 @@ namespace RobotsInSpace
                     }
                     else                                  // Horizontal
                     {
-                        if ((to.X <= laser.StartPoint.X && to.X >= laser.EndPoint.X) || (to.X >= laser.StartPoint.X && to.X <= laser.EndPoint.X))
+                        if (to.Y == laser.StartPoint.Y && ((to.X <= laser.StartPoint.X && to.X >= laser.EndPoint.X) || (to.X >= laser.StartPoint.X && to.X <= laser.EndPoint.X)))
                         {
                             toSend = ClientProtocolHelper.FormatMoveCommand(Move.Wait, m_moveCode);
                             TrySending(toSend, m_streams[3]);
@@ -519,7 +519,7 @@ namespace RobotsInSpace
                     {
                         if (laser.StartPoint.X == laser.EndPoint.X)   //Vertical
                         {
-                            if ((to.Y <= laser.StartPoint.Y && to.Y >= laser.EndPoint.Y) || (to.Y >= laser.StartPoint.Y && to.Y <= laser.EndPoint.Y))
+                            if (to.X == laser.StartPoint.X && ((to.Y <= laser.StartPoint.Y && to.Y >= laser.EndPoint.Y) || (to.Y >= laser.StartPoint.Y && to.Y <= laser.EndPoint.Y)))
                             {
                                 toSend = ClientProtocolHelper.FormatMoveCommand(Move.Wait, m_moveCode);
                                 TrySending(toSend, m_streams[3]);
@@ -529,7 +529,7 @@ namespace RobotsInSpace
                         }
                         else                                  // Horizontal
                         {
-                            if ((to.X <= laser.StartPoint.X && to.X >= laser.EndPoint.X) || (to.X >= laser.StartPoint.X && to.X <= laser.EndPoint.X))
+                            if (to.Y == laser.StartPoint.Y && ((to.X <= laser.StartPoint.X && to.X >= laser.EndPoint.X) || (to.X >= laser.StartPoint.X && to.X <= laser.EndPoint.X)))
                             {
                                 toSend = ClientProtocolHelper.FormatMoveCommand(Move.Wait, m_moveCode);
                                 TrySending(toSend, m_streams[3]);
@@ -774,6 +774,7 @@ namespace RobotsInSpace
                     m_teamStartPos = pos[id];
 
                     m_myStartPosition = (myRole == TeamRole.Guard1) ? m_teamStartPos.P1 : m_teamStartPos.P3;
+                    m_myPosition = m_myStartPosition;
 
                     string toSendToServer = ClientProtocolHelper.FormatStartPosCommand(m_teamStartPos.PositionID, m_myStartPosition, Orientation.Up);
 
