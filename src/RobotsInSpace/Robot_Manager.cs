@@ -78,10 +78,10 @@ namespace RobotsInSpace
                         SpriteEffects.None, 0);
 
                     NameSign(spriteBatch, info);
-                    // This runs once per visible robot and always draws the same local-player box,
-                    // so the faint border stacks once for each robot shown.
-                    SightRadius(spriteBatch, tileSize);
                 }
+
+                // The faint local-player box is drawn once a frame, however many robots are shown.
+                SightRadius(spriteBatch, m_parent.TileSize);
             }
         }
 

@@ -11,7 +11,8 @@ namespace RobotsInSpace.Tests
 {
     /// <summary>
     /// One short game: the stand-in server and two teams of real client processes, started as
-    /// stubs/play.sh starts them (leader, then Guard1, then Guard2), all with draw mode off.
+    /// stubs/play.sh starts them (leader, then Guard1, then Guard2); TEST_A's leader draws its
+    /// window (draw "on"), the others have draw mode off.
     /// It waits until every client has read the scoreboard, then stops them all.
     /// </summary>
     public class GameFixture : IDisposable
@@ -22,6 +23,7 @@ namespace RobotsInSpace.Tests
         public readonly string Root;
         public readonly StringBuilder Server = new StringBuilder();
         public readonly List<StringBuilder> Clients = new List<StringBuilder>();
+        public Process DrawClient;
         private readonly List<Process> m_processes = new List<Process>();
 
         public GameFixture()
@@ -38,11 +40,12 @@ namespace RobotsInSpace.Tests
             foreach (var team in new[] { Tuple.Create(1300, "TEST_A"), Tuple.Create(1400, "TEST_B") })
             {
                 int leader = team.Item1, guard1 = leader + 1, guard2 = leader + 2;
-                StartClient(client, leader, guard2, guard1, team.Item2);
+                StartClient(client, leader, guard2, guard1, team.Item2, leader == 1300 ? "on" : "off");
+                DrawClient = DrawClient ?? m_processes.Last();
                 WaitForListener(leader);
-                StartClient(client, guard1, leader, guard2, team.Item2);
+                StartClient(client, guard1, leader, guard2, team.Item2, "off");
                 WaitForListener(guard1);
-                StartClient(client, guard2, leader, guard1, team.Item2);
+                StartClient(client, guard2, leader, guard1, team.Item2, "off");
             }
 
             DateTime deadline = DateTime.Now.AddSeconds(RoundSeconds + 60);
@@ -62,11 +65,11 @@ namespace RobotsInSpace.Tests
             }
         }
 
-        private void StartClient(string dll, int myPort, int buddy1, int buddy2, string team)
+        private void StartClient(string dll, int myPort, int buddy1, int buddy2, string team, string draw)
         {
             var output = new StringBuilder();
             Clients.Add(output);
-            Start(dll, output, myPort, buddy1, buddy2, "localhost:" + ServerPort, "off", team, 0);
+            Start(dll, output, myPort, buddy1, buddy2, "localhost:" + ServerPort, draw, team, 0);
         }
 
         private void Start(string dll, StringBuilder output, params object[] args)

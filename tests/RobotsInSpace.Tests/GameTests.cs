@@ -54,5 +54,14 @@ namespace RobotsInSpace.Tests
                 Assert.Equal(2, GameFixture.Count(c, "Received from server: Crystals:"));
             });
         }
+
+        [Fact]
+        public void AClientWithDrawOnLoadsItsContentAndStaysUp()
+        {
+            // A texture or font that fails to load ends the process in LoadContent.
+            Assert.False(m_game.DrawClient.HasExited);
+            Assert.Equal(0, GameFixture.Count(m_game.Clients[0], "Exception"));
+            Assert.Equal(1, GameFixture.Count(m_game.Clients[0], "Game Ended!"));
+        }
     }
 }
