@@ -15,7 +15,9 @@ namespace RobotsInSpace
 
             if (smallest != i)
             {
-                Swap(i, smallest);
+                T tmp = m_data[i];
+                m_data[i] = m_data[smallest];
+                m_data[smallest] = tmp;
                 Heapify(smallest);
             }
         }
@@ -25,19 +27,12 @@ namespace RobotsInSpace
         /// </summary>
         public void HeapDecreaseKey(int index, T key)
         {
-            m_data[index] = key;
-            while (index > 0 && m_data[parent(index)].CompareTo(m_data[index]) > 0)
+            while (index > 0 && m_data[parent(index)].CompareTo(key) > 0)
             {
-                Swap(index, parent(index));
+                m_data[index] = m_data[parent(index)];
                 index = parent(index);
             }
-        }
-
-        private void Swap(int a, int b)
-        {
-            T tmp = m_data[a];
-            m_data[a] = m_data[b];
-            m_data[b] = tmp;
+            m_data[index] = key;
         }
     }
 }

@@ -142,7 +142,7 @@ namespace RidRServer
         {
             lock (s_lock)
             {
-                if (s_started || s_teams.Any(t => t != robot.Team && t.StartSet == setId))
+                if (s_teams.Any(t => t != robot.Team && t.StartSet == setId))
                 {
                     robot.Writer.WriteLine("error taken");
                     return;
