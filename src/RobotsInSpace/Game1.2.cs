@@ -238,6 +238,17 @@ namespace RobotsInSpace
             }
             else
             {
+                // FindPath gives null while robots close every way to the target: wait and plan
+                // again next turn.
+                if (m_path == null)
+                {
+                    m_findNewPath = true;
+                    toSend = ClientProtocolHelper.FormatMoveCommand(Move.Wait, m_moveCode);
+                    TrySending(toSend, m_streams[3]);
+                    m_moveCodeValid = false;
+                    return;
+                }
+
                 if (m_path.Peek() == m_myPosition)
                     m_path.Pop();
 
@@ -504,6 +515,16 @@ namespace RobotsInSpace
                 }
                 else
                 {
+                    // As for the leader: no way past the robots yet, so wait and plan again.
+                    if (m_path == null)
+                    {
+                        m_findNewPath = true;
+                        toSend = ClientProtocolHelper.FormatMoveCommand(Move.Wait, m_moveCode);
+                        TrySending(toSend, m_streams[3]);
+                        m_moveCodeValid = false;
+                        return;
+                    }
+
                     if (m_path.Peek() == m_myPosition)
                         m_path.Pop();
 
