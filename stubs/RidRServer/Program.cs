@@ -155,7 +155,7 @@ namespace RidRServer
                 Console.WriteLine("Placement: {0} at {1} facing {2}, start set {3}", robot.Code, position, orientation, setId);
                 robot.Writer.WriteLine("ok");
 
-                if (s_teams.Count == s_numTeams && s_teams.All(t => t.Robots.All(r => r != null && r.Placed)))
+                if (!s_started && s_teams.Count == s_numTeams && s_teams.All(t => t.Robots.All(r => r != null && r.Placed)))
                     Start();
             }
         }
