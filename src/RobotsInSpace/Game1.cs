@@ -199,15 +199,18 @@ namespace RobotsInSpace
         // Connect to server
         protected TcpClient Connect()
         {
-            try
+            while (true)
             {
-                var temp = new TcpClient(m_serverAddress.Split(':')[0], int.Parse(m_serverAddress.Split(':')[1]));
-                return temp;
-            }
-            catch
-            {
-                Console.WriteLine("Server not found. Retrying...");
-                return Connect();
+                try
+                {
+                    var temp = new TcpClient(m_serverAddress.Split(':')[0], int.Parse(m_serverAddress.Split(':')[1]));
+                    return temp;
+                }
+                catch
+                {
+                    Console.WriteLine("Server not found. Retrying...");
+                    Thread.Sleep(1000);
+                }
             }
         }
 

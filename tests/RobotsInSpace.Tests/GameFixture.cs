@@ -10,9 +10,10 @@ using System.Threading;
 namespace RobotsInSpace.Tests
 {
     /// <summary>
-    /// One short game: the stand-in server and two teams of real client processes, started as
-    /// stubs/play.sh starts them (leader, then Guard1, then Guard2); TEST_A's leader draws its
-    /// window (draw "on"), the others have draw mode off.
+    /// One short game: the stand-in server and two teams of real client processes, each team started as
+    /// stubs/play.sh starts it (leader, then Guard1, then Guard2); TEST_A's leader draws its
+    /// window (draw "on"), the others have draw mode off. TEST_A starts before the server, which starts
+    /// once each of TEST_A's clients has said it is retrying; TEST_B starts once the server has TEST_A's three joins.
     /// It waits until every client has read the scoreboard, then stops them all.
     /// </summary>
     public class GameFixture : IDisposable
@@ -34,11 +35,19 @@ namespace RobotsInSpace.Tests
                 Root = Path.GetDirectoryName(Root);
             string build = Path.Combine("bin", new DirectoryInfo(output).Parent.Name, "net10.0");
 
-            Start(Path.Combine(Root, "stubs", "RidRServer", build, "RidRServer.dll"), Server, ServerPort, 2, RoundSeconds, 100);
-            WaitForListener(ServerPort);
             string client = Path.Combine(Root, "src", "RobotsInSpace", build, "RobotsInSpace.dll");
             foreach (var team in new[] { Tuple.Create(1300, "TEST_A"), Tuple.Create(1400, "TEST_B") })
             {
+                if (team.Item2 == "TEST_B")
+                {
+                    DateTime retried = DateTime.Now.AddSeconds(30);
+                    while (DateTime.Now < retried && Clients.Any(c => Count(c, "Server not found. Retrying...") == 0))
+                        Thread.Sleep(100);
+                    Start(Path.Combine(Root, "stubs", "RidRServer", build, "RidRServer.dll"), Server, ServerPort, 2, RoundSeconds, 100);
+                    DateTime joined = DateTime.Now.AddSeconds(60);
+                    while (DateTime.Now < joined && Count(Server, "Join:") < 3)
+                        Thread.Sleep(100);
+                }
                 int leader = team.Item1, guard1 = leader + 1, guard2 = leader + 2;
                 StartClient(client, leader, guard2, guard1, team.Item2, leader == 1300 ? "on" : "off");
                 DrawClient = DrawClient ?? m_processes.Last();
