@@ -212,6 +212,16 @@ namespace RobotsInSpace
         }
 
         /// <summary>
+        /// Waits this turn and plans a new path on the next one.
+        /// </summary>
+        private void WaitAndPlanAgain()
+        {
+            m_findNewPath = true;
+            TrySending(ClientProtocolHelper.FormatMoveCommand(Move.Wait, m_moveCode), m_streams[3]);
+            m_moveCodeValid = false;
+        }
+
+        /// <summary>
         /// Move to the specified target via path planning.
         /// </summary>
         private void MoveToTarget()
@@ -238,14 +248,10 @@ namespace RobotsInSpace
             }
             else
             {
-                // FindPath gives null while robots close every way to the target: wait and plan
-                // again next turn.
+                // FindPath gives null while robots close every way to the target.
                 if (m_path == null)
                 {
-                    m_findNewPath = true;
-                    toSend = ClientProtocolHelper.FormatMoveCommand(Move.Wait, m_moveCode);
-                    TrySending(toSend, m_streams[3]);
-                    m_moveCodeValid = false;
+                    WaitAndPlanAgain();
                     return;
                 }
 
@@ -515,13 +521,10 @@ namespace RobotsInSpace
                 }
                 else
                 {
-                    // As for the leader: no way past the robots yet, so wait and plan again.
+                    // As for the leader: no way past the robots yet.
                     if (m_path == null)
                     {
-                        m_findNewPath = true;
-                        toSend = ClientProtocolHelper.FormatMoveCommand(Move.Wait, m_moveCode);
-                        TrySending(toSend, m_streams[3]);
-                        m_moveCodeValid = false;
+                        WaitAndPlanAgain();
                         return;
                     }
 
