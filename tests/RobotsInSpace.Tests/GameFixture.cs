@@ -40,13 +40,9 @@ namespace RobotsInSpace.Tests
             {
                 if (team.Item2 == "TEST_B")
                 {
-                    DateTime retried = DateTime.Now.AddSeconds(30);
-                    while (DateTime.Now < retried && Clients.Any(c => Count(c, "Server not found. Retrying...") == 0))
-                        Thread.Sleep(100);
+                    WaitUntil(() => Clients.All(c => Count(c, "Server not found. Retrying...") > 0), 30);
                     Start(Path.Combine(Root, "stubs", "RidRServer", build, "RidRServer.dll"), Server, ServerPort, 2, RoundSeconds, 100);
-                    DateTime joined = DateTime.Now.AddSeconds(60);
-                    while (DateTime.Now < joined && Count(Server, "Join:") < 3)
-                        Thread.Sleep(100);
+                    WaitUntil(() => Count(Server, "Join:") >= 3, 60);
                 }
                 int leader = team.Item1, guard1 = leader + 1, guard2 = leader + 2;
                 StartClient(client, leader, guard2, guard1, team.Item2, leader == 1300 ? "on" : "off");
@@ -57,9 +53,7 @@ namespace RobotsInSpace.Tests
                 StartClient(client, guard2, leader, guard1, team.Item2, "off");
             }
 
-            DateTime deadline = DateTime.Now.AddSeconds(RoundSeconds + 60);
-            while (DateTime.Now < deadline && !Clients.All(c => Count(c, "Received from server: Hits:") == 2))
-                Thread.Sleep(500);
+            WaitUntil(() => Clients.All(c => Count(c, "Received from server: Hits:") == 2), RoundSeconds + 60);
         }
 
         public static int Count(StringBuilder output, string text)
@@ -99,8 +93,13 @@ namespace RobotsInSpace.Tests
 
         private static void WaitForListener(int port)
         {
-            DateTime deadline = DateTime.Now.AddSeconds(30);
-            while (DateTime.Now < deadline && !IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(e => e.Port == port))
+            WaitUntil(() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(e => e.Port == port), 30);
+        }
+
+        private static void WaitUntil(Func<bool> done, int seconds)
+        {
+            DateTime deadline = DateTime.Now.AddSeconds(seconds);
+            while (DateTime.Now < deadline && !done())
                 Thread.Sleep(100);
         }
 
