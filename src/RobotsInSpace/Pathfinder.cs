@@ -87,8 +87,8 @@ namespace RobotsInSpace
             while (OpenList.Count > 0)
             {
                 Node top = OpenList.HeapExtract();
-                // A node can be inserted twice when its cost improves, so stale closed copies are
-                // skipped; the loop condition then ends the search once only stale copies remained.
+                // A node is on the open list once, its place lifted when its cost improves. A closed
+                // node met here is skipped, and the loop condition ends the search when none are left.
                 if (top.OnClosedList)
                     continue;
 
@@ -125,7 +125,7 @@ namespace RobotsInSpace
                         {
                             node.CostSoFar = top.CostSoFar + addedCost; // Update cost
                             node.Parent = top;
-                            OpenList.HeapInsert(node); // Add node to the open list
+                            OpenList.HeapDecreaseKey(Array.IndexOf(OpenList.m_data, node, 0, OpenList.Count), node); // Lift the node to its new place in the open list
                         }
                     }
                 }

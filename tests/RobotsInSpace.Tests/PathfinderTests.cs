@@ -53,11 +53,19 @@ namespace RobotsInSpace.Tests
             Assert.Equal(new Position(0, 0), path.First());
             Assert.Equal(new Position(4, 2), path.Last());
             Assert.Equal(7, path.Count);
+            Assert.Equal(1, Turns(path));
+
+            // Open tiles are reached again more cheaply here; the open list keeps its order and the path one turn.
+            Assert.Equal(1, Turns(FindPath(Map(".....", ".....", ".....", ".....", "#...."), new Position(0, 0), new Position(4, 4))));
+        }
+
+        private static int Turns(List<Position> path)
+        {
             int turns = 0;
             for (int i = 2; i < path.Count; i++)
                 if (path[i].X != path[i - 2].X && path[i].Y != path[i - 2].Y)
                     turns++;
-            Assert.Equal(1, turns);
+            return turns;
         }
 
         [Fact]
@@ -84,7 +92,7 @@ namespace RobotsInSpace.Tests
         public void UnreachableGoalsGiveNull()
         {
             Assert.Null(FindPath(Map("...", "###", "..."), new Position(0, 0), new Position(0, 2)));
-            // Only stale heap copies are left when the search runs dry here.
+            // The goal's corner is walled off from the open floor the search runs through.
             Assert.Null(FindPath(Map(".##..", "#.#..", ".....", ".#..."), new Position(0, 3), new Position(0, 0)));
         }
 
