@@ -100,7 +100,8 @@ namespace RobotsInSpace
 			int tilesLeft = (int)(m_parent.m_camera.m_CameraOffset.X / m_parent.m_camera.TileSize);
 			int topTile = (int)(m_parent.m_camera.m_CameraOffset.Y / m_parent.m_camera.TileSize);
 
-            // The number of visible tiles.
+            // The viewport's screen origin in tiles: added to the tiles scrolled past, it gives the
+            // first tile the viewport shows.
             int numHortTiles = (int)Math.Floor((float)m_parent.m_windowSize.X / (float)m_parent.m_camera.TileSize);
             int numVertTiles = (int)Math.Floor((float)m_parent.m_windowSize.Y / (float)m_parent.m_camera.TileSize);
 

@@ -180,11 +180,11 @@ namespace RobotsInSpace
             var ks = Keyboard.GetState();
             if (ks.IsKeyDown(Keys.Enter))
             {
-                // Recentres on the own robot using the scaled TileSize. This stays correct at any
-                // zoom.
+                // Recentres on the own robot using the tile size at the view's own scale. This
+                // stays correct at any zoom.
                 m_CameraOffset = new Vector2(
-                (m_parent.Parent.m_myPosition.X * TileSize) - (m_windowSize.Width * 0.5f) - m_windowSize.X,
-                (m_parent.Parent.m_myPosition.Y * TileSize) - (m_windowSize.Height * 0.5f) - m_windowSize.Y);
+                (m_parent.Parent.m_myPosition.X * m_tileSize * m_scale) - (m_windowSize.Width * 0.5f) - m_windowSize.X,
+                (m_parent.Parent.m_myPosition.Y * m_tileSize * m_scale) - (m_windowSize.Height * 0.5f) - m_windowSize.Y);
 
                 MakeCameraOffsetValid();
             }
@@ -332,10 +332,11 @@ namespace RobotsInSpace
                     foreach(var s in scores)
                     {
                         // X holds the entry's index within its team list and Y holds the team id.
-                        // The colour is looked up by the crystal's map position.
+                        // The colour is looked up by the crystal's map position, and a crystal
+                        // already in the list, known by its colour, is not added again.
                         var newScoreEvent = new Tuple<Vector2, Color>(new Vector2(m_crystalsPerTeam[s.TeamId].Count,s.TeamId), m_map.m_crystalColors[new Vector2(s.Position.X,s.Position.Y)]);
 
-                        if (!m_crystalsPerTeam[s.TeamId].Contains(newScoreEvent))
+                        if (!m_crystalsPerTeam[s.TeamId].Exists(c => c.Item2 == newScoreEvent.Item2))
                             m_crystalsPerTeam[s.TeamId].Add(newScoreEvent);
                     }
             }

@@ -68,6 +68,8 @@ namespace RobotsInSpace.Tests
 
             screen.SetData(new List<RobotInfo>(), new List<LaserRange>(), scores, 0);
             screen.SetData(new List<RobotInfo>(), new List<LaserRange>(), null, 0);
+            // The same events again add nothing.
+            screen.SetData(new List<RobotInfo>(), new List<LaserRange>(), scores, 0);
 
             Assert.Empty(screen.CrystalScores[0]);
             Assert.Equal(2, screen.CrystalScores[1].Count);
