@@ -137,10 +137,10 @@ namespace RobotsInSpace
                         for (int i = 0; i < m_numTeams * 3 - 1; ++i)
                         {
                             string temp = TryReading(m_streams[3], "server");
-                            m_gameEnded = true;
-                            InitializeProcedure();
                         }
-                        break;
+                        m_gameEnded = true;
+                        InitializeProcedure();
+                        return;
 
                     case ServerMessageType.KeepAlive:   // Ignore
                         break;
@@ -838,7 +838,9 @@ namespace RobotsInSpace
 
             Console.WriteLine("Init completed!");
 
-            // Start things after the map has arrived.
+            // Start things after the map has arrived. The listeners run while the game has not
+            // ended, so the flag is cleared before any of them starts.
+            m_gameEnded = false;
             m_AIJob = new Thread(PerformAI);
             m_AIJob.Start();
 
@@ -893,6 +895,9 @@ namespace RobotsInSpace
             try
             {
                 string reply = t.Item2.ReadLine();
+                // No line at all means the other side closed the connection.
+                if (reply == null)
+                    throw new IOException();
                 Console.WriteLine("From " + from + ": {0}", reply);
                 return reply;
             }

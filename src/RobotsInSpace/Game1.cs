@@ -171,6 +171,7 @@ namespace RobotsInSpace
                     TcpListener temp = new TcpListener(IPAddress.Any, myPort);
                     temp.Start();
                     var client = temp.AcceptTcpClient();
+                    temp.Stop();
 
                     m_streams[2] = new Tuple<StreamWriter, StreamReader>(new StreamWriter(client.GetStream()),
                                                                          new StreamReader(client.GetStream()));

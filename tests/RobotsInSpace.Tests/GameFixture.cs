@@ -14,7 +14,7 @@ namespace RobotsInSpace.Tests
     /// stubs/play.sh starts it (leader, then Guard1, then Guard2); TEST_A's leader draws its
     /// window (draw "on"), the others have draw mode off. TEST_A starts before the server, which starts
     /// once each of TEST_A's clients has said it is retrying; TEST_B starts once the server has TEST_A's three joins.
-    /// It waits until every client has read the scoreboard, then stops them all.
+    /// It waits until every client has read the scoreboard, stops TEST_B's Guard1, then the rest.
     /// </summary>
     public class GameFixture : IDisposable
     {
@@ -54,6 +54,10 @@ namespace RobotsInSpace.Tests
             }
 
             WaitUntil(() => Clients.All(c => Count(c, "Received from server: Hits:") == 2), RoundSeconds + 60);
+
+            // TEST_B's Guard1, the last client but one, leaves; its leader and Guard2 are left.
+            m_processes[m_processes.Count - 2].Kill();
+            WaitUntil(() => new[] { Clients[3], Clients[5] }.All(c => Count(c, "Bodyguard1 is lost") + Count(c, "Exception") > 0), 10);
         }
 
         public static int Count(StringBuilder output, string text)

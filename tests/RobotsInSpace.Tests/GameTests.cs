@@ -25,6 +25,12 @@ namespace RobotsInSpace.Tests
             foreach (var team in new[] { "0", "1" })
                 Assert.Single(Regex.Matches(Server, "Placement: " + team + @"\d at .*start set (\d)").Select(m => m.Groups[1].Value).Distinct());
             Assert.All(m_game.Clients, c => Assert.Equal(1, GameFixture.Count(c, "Init completed!")));
+            // A teammate that leaves closes its links: the two left see it lost, and keep running.
+            Assert.All(new[] { m_game.Clients[3], m_game.Clients[5] }, c =>
+            {
+                Assert.Equal(1, GameFixture.Count(c, "Connection to Bodyguard1 is lost."));
+                Assert.Equal(0, GameFixture.Count(c, "Exception"));
+            });
         }
 
         [Fact]
