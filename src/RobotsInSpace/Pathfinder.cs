@@ -86,12 +86,9 @@ namespace RobotsInSpace
 
             while (OpenList.Count > 0)
             {
+                // A node is on the open list once, its place lifted when its cost improves, so each
+                // node extracted here is still open.
                 Node top = OpenList.HeapExtract();
-                // A node is on the open list once, its place lifted when its cost improves. A closed
-                // node met here is skipped, and the loop condition ends the search when none are left.
-                if (top.OnClosedList)
-                    continue;
-
                 top.OnClosedList = true;
                 top.OnOpenList = false;
 
