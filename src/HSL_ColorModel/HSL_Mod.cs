@@ -27,9 +27,9 @@ namespace HSL_ColorModel
 
         public static HSL RGB_to_HSL(System.Drawing.Color color)
         {
-            float mean = color.R / 255f, green = color.G / 255f, blue = color.B / 255f;
-            var min = Get_Min(mean, Get_Min(green, blue));
-            var max = Get_Max(mean, Get_Max(green, blue));
+            float red = color.R / 255f, green = color.G / 255f, blue = color.B / 255f;
+            var min = Get_Min(red, Get_Min(green, blue));
+            var max = Get_Max(red, Get_Max(green, blue));
             var difference = max - min;
             // Hue comes from Color.GetHue in degrees 0 to 360, which is the range HSL_to_RGB
             // expects.
