@@ -102,21 +102,21 @@ namespace RobotsInSpace
 
             // The viewport's screen origin in tiles: added to the tiles scrolled past, it gives the
             // first tile the viewport shows.
-            int numHortTiles = (int)Math.Floor((float)m_parent.m_windowSize.X / (float)m_parent.m_camera.TileSize);
-            int numVertTiles = (int)Math.Floor((float)m_parent.m_windowSize.Y / (float)m_parent.m_camera.TileSize);
+            int windowLeftTiles = (int)Math.Floor((float)m_parent.m_windowSize.X / (float)m_parent.m_camera.TileSize);
+            int windowTopTiles = (int)Math.Floor((float)m_parent.m_windowSize.Y / (float)m_parent.m_camera.TileSize);
 
             // Draw only on-screen tiles, plus some extra so plenty to warrant the effort.
             int extra = 2;
 
 			// Ranges of tiles to be drawn.
 
-            yMin = Math.Max((numVertTiles + topTile) - extra, 0);
+            yMin = Math.Max((windowTopTiles + topTile) - extra, 0);
             // Clamped to the map size so m_map is never indexed past its edge. 2*extra+1 pads both
             // sides plus a partly visible tile, e.g. yMin 10 with 20 rows gives 35, or the map
             // height if that is smaller.
             yMax = Math.Min((yMin + m_parent.m_camera.NumVerTiles) + extra * 2 + 1, (int)m_mapSize.Y);
 
-            xMin = Math.Max((numHortTiles + tilesLeft) - extra, 0);
+            xMin = Math.Max((windowLeftTiles + tilesLeft) - extra, 0);
             xMax = Math.Min((xMin + m_parent.m_camera.NumHorzTiles) + extra * 2 + 1, (int)m_mapSize.X);
 
             // Draw only on-screen tiles.
@@ -209,14 +209,14 @@ namespace RobotsInSpace
         /// </summary>
         private System.Drawing.Color Get_System_Drawing_Color(Microsoft.Xna.Framework.Color color)
         {
-            return System.Drawing.Color.FromArgb((int)color.R, (int)color.G, (int)color.B);
+            return System.Drawing.Color.FromArgb(color.R, color.G, color.B);
         }
 
 
 
         private Microsoft.Xna.Framework.Color Get_XNA_Color(System.Drawing.Color color)
         {
-            return new Microsoft.Xna.Framework.Color((int)color.R, (int)color.G, (int)color.B);
+            return new Microsoft.Xna.Framework.Color(color.R, color.G, color.B);
         }
         #endregion
     }
