@@ -136,7 +136,7 @@ namespace RobotsInSpace
                         // Skip round-scoreboard and restart.
                         for (int i = 0; i < m_numTeams * 3 - 1; ++i)
                         {
-                            string temp = TryReading(m_streams[3], "server");
+                            TryReading(m_streams[3], "server");
                         }
                         m_gameEnded = true;
                         InitializeProcedure();
@@ -305,7 +305,7 @@ namespace RobotsInSpace
         }
 
         /// <summary>
-        /// Get move from 0 0rientation to 1 position using nicely written switch statements.
+        /// Gets the move towards the next tile: a step when facing along that line, else a turn.
         /// </summary>
         private Move GetMove(Position from, Orientation o, Position to)
         {
@@ -313,7 +313,7 @@ namespace RobotsInSpace
             {
                 if (to.X < from.X)  // left
                 {
-                    switch ((Orientation)o)
+                    switch (o)
                     {
                         case Orientation.Down:
                             return Move.Right;
@@ -328,7 +328,7 @@ namespace RobotsInSpace
 
                 if (to.X > from.X)
                 {
-                    switch ((Orientation)o)
+                    switch (o)
                     {
                         case Orientation.Down:
                             return Move.Left;
@@ -345,7 +345,7 @@ namespace RobotsInSpace
             {
                 if (to.Y < from.Y)  // up -> forward
                 {
-                    switch ((Orientation)o)
+                    switch (o)
                     {
                         case Orientation.Down:
                             return Move.Backward;
@@ -360,7 +360,7 @@ namespace RobotsInSpace
 
                 if (to.Y > from.Y)
                 {
-                    switch ((Orientation)o)
+                    switch (o)
                     {
                         case Orientation.Down:
                             return Move.Forward;
@@ -746,27 +746,27 @@ namespace RobotsInSpace
                 Random r = new Random();
                 HashSet<int> chosenIDs = new HashSet<int>();
 
-                int temp;
+                int setIndex;
 
                 while (true)
                 {
                     // Send the first streams to guards first, so that they can start up computing.
                     do
                     {
-                        temp = r.Next(pos.Count);
+                        setIndex = r.Next(pos.Count);
                     }
-                    while (chosenIDs.Contains(temp));
-                    chosenIDs.Add(temp);
+                    while (chosenIDs.Contains(setIndex));
+                    chosenIDs.Add(setIndex);
 
-                    TrySending(temp.ToString(), m_streams[1]);
-                    TrySending(temp.ToString(), m_streams[2]);
+                    TrySending(setIndex.ToString(), m_streams[1]);
+                    TrySending(setIndex.ToString(), m_streams[2]);
 
-                    m_teamStartPos = pos[temp];
+                    m_teamStartPos = pos[setIndex];
                     m_myStartPosition = m_teamStartPos.P2;
                     m_myPosition = m_myStartPosition;
 
                     // Write to server, get ok
-                    string toSendToServer = ClientProtocolHelper.FormatStartPosCommand(pos[temp].PositionID, m_myStartPosition, Orientation.Up);
+                    string toSendToServer = ClientProtocolHelper.FormatStartPosCommand(pos[setIndex].PositionID, m_myStartPosition, Orientation.Up);
                     Console.WriteLine("Leader writing to server: {0}", toSendToServer);
                     TrySending(toSendToServer, m_streams[3]);
 
@@ -788,12 +788,12 @@ namespace RobotsInSpace
             {
                 while (true)
                 {
-                    string temp = TryReading(m_streams[0], "leader");
+                    string message = TryReading(m_streams[0], "leader");
 
-                    if (temp == "ACK")
+                    if (message == "ACK")
                         break;
 
-                    int id = int.Parse(temp);
+                    int id = int.Parse(message);
 
                     m_teamStartPos = pos[id];
 

@@ -136,7 +136,7 @@ namespace RobotsInSpace
                                                                        new StreamReader(client.GetStream()));
                     stream.Item1.AutoFlush = true;
 
-                    int temp;
+                    int role;
                     string announced;
                     try
                     {
@@ -147,8 +147,8 @@ namespace RobotsInSpace
                         announced = null;
                     }
 
-                    if (int.TryParse(announced, out temp) && (temp == 1 || temp == 2) && m_streams[temp] == null)
-                        m_streams[temp] = stream;
+                    if (int.TryParse(announced, out role) && (role == 1 || role == 2) && m_streams[role] == null)
+                        m_streams[role] = stream;
                     else
                         client.Close();
                 }
@@ -168,10 +168,10 @@ namespace RobotsInSpace
 
                 if (myRole == TeamRole.Guard1)
                 {
-                    TcpListener temp = new TcpListener(IPAddress.Any, myPort);
-                    temp.Start();
-                    var client = temp.AcceptTcpClient();
-                    temp.Stop();
+                    TcpListener guard2Listener = new TcpListener(IPAddress.Any, myPort);
+                    guard2Listener.Start();
+                    var client = guard2Listener.AcceptTcpClient();
+                    guard2Listener.Stop();
 
                     m_streams[2] = new Tuple<StreamWriter, StreamReader>(new StreamWriter(client.GetStream()),
                                                                          new StreamReader(client.GetStream()));
@@ -204,8 +204,7 @@ namespace RobotsInSpace
             {
                 try
                 {
-                    var temp = new TcpClient(m_serverAddress.Split(':')[0], int.Parse(m_serverAddress.Split(':')[1]));
-                    return temp;
+                    return new TcpClient(m_serverAddress.Split(':')[0], int.Parse(m_serverAddress.Split(':')[1]));
                 }
                 catch
                 {
