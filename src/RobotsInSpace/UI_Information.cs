@@ -54,7 +54,7 @@ namespace RobotsInSpace
             // Drawn first so its dimming of the window sits under the rest of the HUD, as Deferred
             // mode draws in call order. It must also run before the m_dt reset below, since it
             // counts the stun down from m_dt once m_dt is above 500.
-            IsStunned(spriteBatch);
+            StunNotice(spriteBatch);
 
             CrystalInfo(spriteBatch);
             RoundTime(spriteBatch);
@@ -176,7 +176,7 @@ namespace RobotsInSpace
             spriteBatch.DrawBorder(rec, new Color(90, 90, 90), 5, 5);
         }
 
-        public void IsStunned(SpriteBatch spriteBatch)
+        public void StunNotice(SpriteBatch spriteBatch)
         {
             if (m_stunTime > 0)
             {

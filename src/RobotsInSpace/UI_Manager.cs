@@ -31,7 +31,7 @@ namespace RobotsInSpace
             {
                 // Number of whole scaled tiles that fit across the window. At scale 0.6 with
                 // 50-pixel tiles, TileSize is 30 and 1000/30 gives 33.
-                return (int)Math.Floor((float)m_windowSize.Width / (float)this.TileSize); ;
+                return (int)Math.Floor((float)m_windowSize.Width / (float)this.TileSize);
             }
         }
 
@@ -307,11 +307,11 @@ namespace RobotsInSpace
             // camera's clamping frame.
             m_windowSize = new Rectangle(140,200, 1000, 500);
 
-            Vector2 mapS = new Vector2(map.GetLength(0), map.GetLength(1));
+            Vector2 mapSize = new Vector2(map.GetLength(0), map.GetLength(1));
 
-            m_map = new TileMap(this, map, mapS, startPositions);
+            m_map = new TileMap(this, map, mapSize, startPositions);
             // The camera gets the map size in pixels, at 50 per tile.
-            m_camera = new Camera(mapS * TILESIZE, m_windowSize, TILESIZE,this);
+            m_camera = new Camera(mapSize * TILESIZE, m_windowSize, TILESIZE,this);
             m_robots = new Robot_Manager(this);
             m_lasers = new Laser_Manager(this);
         }
@@ -320,12 +320,12 @@ namespace RobotsInSpace
         /// Replaces the lists by reference rather than copying them. A null scores list only leaves
         /// the crystal lists unchanged.
         /// </summary>
-        public void SetData(IList<RobotInfo> visableRobots, IList<LaserRange> visableLasers, IList<ScoreEvent> scores, int timeout)
+        public void SetData(IList<RobotInfo> visibleRobots, IList<LaserRange> visibleLasers, IList<ScoreEvent> scores, int timeout)
         {
             lock (m_lock)
             {
-                m_visibleRobots = visableRobots;
-                m_visibleLasers = visableLasers;
+                m_visibleRobots = visibleRobots;
+                m_visibleLasers = visibleLasers;
 
                 m_UserInformation.m_stunTime = timeout;
                 if(scores != null)
