@@ -154,11 +154,11 @@ namespace RobotsInSpace
         private void SightRadius(SpriteBatch spriteBatch, int tileSize)
         {
             int sightRange = m_parent.Parent.m_sightRadius; // Get how far the player can see
-            Vector2 pos = new Vector2(m_parent.Parent.m_myPosition.X, m_parent.Parent.m_myPosition.Y); // Get the players position
+            Position pos = m_parent.Parent.m_myPosition; // Get the players position
             // The box spans 2*sightRange+1 tiles, so the player's own tile is the centre. With
             // range 3 and the player at (5,5) it covers tiles 2 to 8.
             Rectangle drawBox = new Rectangle(
-                (int)(pos.X - sightRange) * tileSize, (int)(pos.Y - sightRange) * tileSize, // X,Y
+                (pos.X - sightRange) * tileSize, (pos.Y - sightRange) * tileSize, // X,Y
                 (sightRange * 2 + 1) * tileSize, (sightRange * 2 + 1) * tileSize // Width, Height
             );
 
