@@ -1,5 +1,5 @@
 // Stand-in for the game's client library: the types the RobotsInSpace client uses, with the
-// values of the wire protocol in shared PLAN.md.
+// values of its text protocol.
 namespace RidR
 {
     public enum TileType { Floor, Wall, Crystal, Rift, Spawn }

@@ -1,5 +1,5 @@
 // Stand-in for the game server (a game's server is not rebuilt here): a plain console program
-// that plays the rules of shared PLAN.md against the RobotsInSpace clients.
+// that plays the game's rules against the RobotsInSpace clients.
 // Args: [port=1234] [teams=2] [roundSeconds=120] [turnMs=200]; the map and start sets come from
 // map.txt beside it (grid lines, then one line "x1 y1 x2 y2 x3 y3" per start set).
 using System;

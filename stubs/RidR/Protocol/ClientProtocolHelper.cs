@@ -1,5 +1,5 @@
 // Stand-in for the game's client library: parses the server's lines and formats the client's
-// commands of the text protocol in shared PLAN.md.
+// commands of the game's text protocol.
 using System;
 using System.Collections.Generic;
 using System.IO;
