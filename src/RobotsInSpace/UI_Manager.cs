@@ -388,9 +388,9 @@ namespace RobotsInSpace
         {
             String text = "Game Over!";
             Vector2 textSize = Font_Kristen_16.MeasureString(text);
-            // Semi-transparent full-screen dimming at 1280x720. The text is then centred across
-            // the screen and placed vertically in the viewport's middle.
-            LineBatch.SpriteBatchEx.DrawBorder(spriteBatch, new Rectangle(0, 0, 1280, 720), new Color(0,0,0,0.7f), 1, 1);
+            // Semi-transparent full-screen dimming. The text is then centred across the screen
+            // and placed vertically in the viewport's middle.
+            LineBatch.SpriteBatchEx.DrawBorder(spriteBatch, new Rectangle(0, 0, (int)Parent.m_screenSize.X, (int)Parent.m_screenSize.Y), new Color(0,0,0,0.7f), 1, 1);
             spriteBatch.DrawString(Font_Kristen_16, text, new Vector2(Parent.m_screenSize.X / 2 - textSize.X / 2, m_windowSize.Height/2+m_windowSize.Y - TILESIZE), new Color(170,170,170));
 
         }
