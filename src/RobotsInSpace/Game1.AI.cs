@@ -222,6 +222,29 @@ namespace RobotsInSpace
         }
 
         /// <summary>
+        /// Whether a live beam covers the tile: a vertical beam in its own column, a horizontal
+        /// one in its own row.
+        /// </summary>
+        private bool IsOnBeam(Position to)
+        {
+            foreach (var laser in m_lasers)
+            {
+                if (laser.StartPoint.X == laser.EndPoint.X)   //Vertical
+                {
+                    if (to.X == laser.StartPoint.X && ((to.Y <= laser.StartPoint.Y && to.Y >= laser.EndPoint.Y) || (to.Y >= laser.StartPoint.Y && to.Y <= laser.EndPoint.Y)))
+                        return true;
+                }
+                else                                  // Horizontal
+                {
+                    if (to.Y == laser.StartPoint.Y && ((to.X <= laser.StartPoint.X && to.X >= laser.EndPoint.X) || (to.X >= laser.StartPoint.X && to.X <= laser.EndPoint.X)))
+                        return true;
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>
         /// Move to the specified target via path planning.
         /// </summary>
         private void MoveToTarget()
@@ -267,28 +290,12 @@ namespace RobotsInSpace
 
                 Position to = m_path.Peek();
 
-                foreach (var laser in m_lasers)
+                if (IsOnBeam(to))
                 {
-                    if (laser.StartPoint.X == laser.EndPoint.X)   //Vertical
-                    {
-                        if (to.X == laser.StartPoint.X && ((to.Y <= laser.StartPoint.Y && to.Y >= laser.EndPoint.Y) || (to.Y >= laser.StartPoint.Y && to.Y <= laser.EndPoint.Y)))
-                        {
-                            toSend = ClientProtocolHelper.FormatMoveCommand(Move.Wait, m_moveCode);
-                            TrySending(toSend, m_streams[3]);
-                            m_moveCodeValid = false;
-                            return;
-                        }
-                    }
-                    else                                  // Horizontal
-                    {
-                        if (to.Y == laser.StartPoint.Y && ((to.X <= laser.StartPoint.X && to.X >= laser.EndPoint.X) || (to.X >= laser.StartPoint.X && to.X <= laser.EndPoint.X)))
-                        {
-                            toSend = ClientProtocolHelper.FormatMoveCommand(Move.Wait, m_moveCode);
-                            TrySending(toSend, m_streams[3]);
-                            m_moveCodeValid = false;
-                            return;
-                        }
-                    }
+                    toSend = ClientProtocolHelper.FormatMoveCommand(Move.Wait, m_moveCode);
+                    TrySending(toSend, m_streams[3]);
+                    m_moveCodeValid = false;
+                    return;
                 }
 
                 Move move = GetMove(m_myPosition, m_myOrientation, to);
@@ -539,28 +546,12 @@ namespace RobotsInSpace
 
                     Position to = m_path.Peek();
 
-                    foreach (var laser in m_lasers)
+                    if (IsOnBeam(to))
                     {
-                        if (laser.StartPoint.X == laser.EndPoint.X)   //Vertical
-                        {
-                            if (to.X == laser.StartPoint.X && ((to.Y <= laser.StartPoint.Y && to.Y >= laser.EndPoint.Y) || (to.Y >= laser.StartPoint.Y && to.Y <= laser.EndPoint.Y)))
-                            {
-                                toSend = ClientProtocolHelper.FormatMoveCommand(Move.Wait, m_moveCode);
-                                TrySending(toSend, m_streams[3]);
-                                m_moveCodeValid = false;
-                                return;
-                            }
-                        }
-                        else                                  // Horizontal
-                        {
-                            if (to.Y == laser.StartPoint.Y && ((to.X <= laser.StartPoint.X && to.X >= laser.EndPoint.X) || (to.X >= laser.StartPoint.X && to.X <= laser.EndPoint.X)))
-                            {
-                                toSend = ClientProtocolHelper.FormatMoveCommand(Move.Wait, m_moveCode);
-                                TrySending(toSend, m_streams[3]);
-                                m_moveCodeValid = false;
-                                return;
-                            }
-                        }
+                        toSend = ClientProtocolHelper.FormatMoveCommand(Move.Wait, m_moveCode);
+                        TrySending(toSend, m_streams[3]);
+                        m_moveCodeValid = false;
+                        return;
                     }
 
                     Move move = GetMove(m_myPosition, m_myOrientation, to);
