@@ -20,7 +20,6 @@ namespace RobotsInSpace
         {
             m_myTimeout = 0;
             m_energy = 100;
-            m_gameEnded = false;
             m_findNewPath = true;
             m_findNewTarget = true;
             m_crystalSpotChanged = false;
