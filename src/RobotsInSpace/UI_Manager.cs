@@ -79,14 +79,22 @@ namespace RobotsInSpace
             m_scale = 1;
             m_mapSize = mapSize;
             m_windowSize = windowSize;
-            // Centres the own robot in the window. The window's screen origin is subtracted
-            // because the window does not start at screen 0,0.
+            Recentre();
+            m_viewMatrix = Matrix.CreateTranslation(-m_CameraOffset.X, -m_CameraOffset.Y, 0);
+        }
+
+        /// <summary>
+        /// Centres the own robot in the window, using the tile size at the view's own scale so it
+        /// stays correct at any zoom. The window's screen origin is subtracted because the window
+        /// does not start at screen 0,0.
+        /// </summary>
+        public void Recentre()
+        {
             m_CameraOffset = new Vector2(
-                (m_parent.Parent.m_myPosition.X * m_tileSize) - (m_windowSize.Width * 0.5f) - m_windowSize.X, 
-                (m_parent.Parent.m_myPosition.Y * m_tileSize) - (m_windowSize.Height * 0.5f) - m_windowSize.Y);
+                (m_parent.Parent.m_myPosition.X * m_tileSize * m_scale) - (m_windowSize.Width * 0.5f) - m_windowSize.X,
+                (m_parent.Parent.m_myPosition.Y * m_tileSize * m_scale) - (m_windowSize.Height * 0.5f) - m_windowSize.Y);
 
             MakeCameraOffsetValid();
-            m_viewMatrix = Matrix.CreateTranslation(-m_CameraOffset.X, -m_CameraOffset.Y, 0);
         }
 
         public Vector2 GetLeftVisibleCorner()
@@ -179,15 +187,7 @@ namespace RobotsInSpace
         {
             var ks = Keyboard.GetState();
             if (ks.IsKeyDown(Keys.Enter))
-            {
-                // Recentres on the own robot using the tile size at the view's own scale. This
-                // stays correct at any zoom.
-                m_CameraOffset = new Vector2(
-                (m_parent.Parent.m_myPosition.X * m_tileSize * m_scale) - (m_windowSize.Width * 0.5f) - m_windowSize.X,
-                (m_parent.Parent.m_myPosition.Y * m_tileSize * m_scale) - (m_windowSize.Height * 0.5f) - m_windowSize.Y);
-
-                MakeCameraOffsetValid();
-            }
+                Recentre();
             if (ks.IsKeyDown(Keys.Left))
                 MoveX(-PANSPEED);
             if (ks.IsKeyDown(Keys.Right))
@@ -410,12 +410,9 @@ namespace RobotsInSpace
             m_lasers.LoadTextures();
             m_UserInformation.LoadTextures();
 
-            // The constructor centred on the robot before textures existed. This recentres with
-            // the current TileSize once everything is loaded.
-            m_camera.m_CameraOffset = new Vector2(
-                 (Parent.m_myPosition.X * TileSize) - (m_windowSize.Width * 0.5f) - m_windowSize.X,
-                 (Parent.m_myPosition.Y * TileSize) - (m_windowSize.Height * 0.5f) - m_windowSize.Y);
-            m_camera.MakeCameraOffsetValid();
+            // The constructor centred on the robot before textures existed. This recentres once
+            // everything is loaded.
+            m_camera.Recentre();
         }
     }
 }
